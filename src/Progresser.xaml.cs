@@ -38,10 +38,12 @@ namespace SimpleSmoothStreaming
 
             pecentText.Visibility = System.Windows.Visibility.Collapsed;
             Progress.Value = 0;
-            // With no url the given info is shown once and no request is ever made.
+            // With no url the given info is shown once and no request is ever made: the timer
+            // that statusProc starts for READY and RUNNING is stopped again.
             if (string.IsNullOrEmpty(url))
             {
                 this.statusProc(this.info);
+                timer.Stop();
             }
             else
             {
