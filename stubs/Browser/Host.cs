@@ -138,7 +138,7 @@ namespace Browser
             }
         }
 
-        /// <summary>An element by x:Name (open windows first), or NAME/N for the N-th child element of NAME.</summary>
+        /// <summary>An element by x:Name (open windows first), or NAME/N for the N-th child element of NAME (NAME/N/M a level further).</summary>
         public UIElement Find(string address)
         {
             string[] parts = address.Split('/');
@@ -147,7 +147,11 @@ namespace Browser
             {
                 throw new ArgumentException("no element " + parts[0]);
             }
-            return parts.Length > 1 ? Plugin.Children(e).ElementAt(int.Parse(parts[1])) : e;
+            foreach (string n in parts.Skip(1))
+            {
+                e = Plugin.Children(e).ElementAt(int.Parse(n));
+            }
+            return e;
         }
 
         /// <summary>What the screen shows: the visible elements by depth, the open windows, the media elements.</summary>
