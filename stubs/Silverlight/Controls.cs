@@ -108,30 +108,6 @@ namespace System.Windows.Controls
             }
         }
 
-        public Brush Background
-        {
-            get { return Get<Brush>(); }
-            set { Set(value); }
-        }
-
-        public Brush Foreground
-        {
-            get { return Get<Brush>(); }
-            set { Set(value); }
-        }
-
-        public double FontSize
-        {
-            get { return Get(11.0); }
-            set { Set(value); }
-        }
-
-        public Thickness Padding
-        {
-            get { return Get<Thickness>(); }
-            set { Set(value); }
-        }
-
         public bool IsEnabled
         {
             get { return Get(true); }

@@ -55,10 +55,6 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush()
-        {
-        }
-
         public SolidColorBrush(Color color)
         {
             Color = color;
@@ -115,10 +111,6 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapImage : ImageSource
     {
-        public BitmapImage()
-        {
-        }
-
         public BitmapImage(Uri uriSource)
         {
             UriSource = uriSource;
