@@ -179,14 +179,7 @@ namespace System.Windows
                 FrameworkElement p = parent as FrameworkElement;
                 return IsSet("DataContext") || p == null ? Get<object>() : p.DataContext;
             }
-            set
-            {
-                Set(value);
-                if (isLoaded)
-                {
-                    LoadTree();
-                }
-            }
+            set { Set(value); }
         }
 
         public ResourceDictionary Resources
