@@ -53,7 +53,7 @@ namespace Browser
             Plugin.Settle(10);
         }
 
-        /// <summary>Runs one command; false for quit.</summary>
+        /// <summary>Runs one command; false for quit. A command that cannot be carried out throws.</summary>
         public bool Execute(string line)
         {
             string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -86,6 +86,14 @@ namespace Browser
                         Plugin.MouseDown(target, x);
                         Plugin.MouseUp(target, x);
                     }
+                    break;
+                case "close":
+                    ChildWindow top = Plugin.Windows.LastOrDefault();
+                    if (top == null)
+                    {
+                        throw new InvalidOperationException("no open window");
+                    }
+                    Plugin.CloseWindow(top);
                     break;
                 case "move":
                     Plugin.MouseMove(Find(w[1]));

@@ -37,7 +37,17 @@ namespace Browser
                     if (lines.TryTake(out command))
                     {
                         Console.WriteLine("> " + command);
-                        if (!host.Execute(command))
+                        bool go = true;
+                        try
+                        {
+                            go = host.Execute(command);
+                        }
+                        catch (Exception ex)
+                        {
+                            // a mistyped command: the reason, and the next command still runs
+                            Console.WriteLine(ex.Message);
+                        }
+                        if (!go)
                         {
                             break;
                         }

@@ -232,6 +232,12 @@ namespace Silverlight
             Guard(button.OnClick);
         }
 
+        /// <summary>A user's click on the close button (X) in a window's title bar: its Close, which Closing may cancel.</summary>
+        public static void CloseWindow(ChildWindow window)
+        {
+            Guard(window.Close);
+        }
+
         /// <summary>The left mouse button pressed at x in the element: MouseLeftButtonDown bubbles up until Handled.</summary>
         public static void MouseDown(UIElement element, double x)
         {
