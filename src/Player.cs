@@ -404,6 +404,7 @@ namespace SimpleSmoothStreaming
         void SmoothPlayer_MediaOpened(object sender, EventArgs e)
         {
             this._isMediaOpen = true;
+            CompositionTarget.Rendering -= new EventHandler(this.CompositionTarget_Rendering);
             CompositionTarget.Rendering += new EventHandler(this.CompositionTarget_Rendering);
 
             TimeSpan ts = SmoothPlayer.NaturalDuration.TimeSpan;
@@ -573,6 +574,7 @@ namespace SimpleSmoothStreaming
 
         private void HorizontalThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
+            if (GetSliderParent(sender) != this.timelineSlider) return;
             if (playVideoWhenSliderDragIsOver) SmoothPlayer.Play();
         }
 
@@ -1081,7 +1083,9 @@ namespace SimpleSmoothStreaming
             // AD Url initelize
             _adList = null;
             _currentPositionType = TypeEnum.PositionType.None;
+            adTimer.Stop();
             AdImage.Visibility = Visibility.Collapsed;
+            AdSmoothPlayer.SmoothStreamingSource = null;
             AdSmoothPlayer.Visibility = Visibility.Collapsed;
             _bAdPlaying = false;
             // This is reset for each source so the view log request goes out once per video on its
@@ -1489,7 +1493,7 @@ namespace SimpleSmoothStreaming
 
                         try
                         {
-                            _opacity = Double.Parse(opacity);
+                            _opacity = Double.Parse(opacity, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         catch
                         {
@@ -1581,6 +1585,9 @@ namespace SimpleSmoothStreaming
                 pan.DataContext = tmp;
                 Thumbnail_Box.Children.Add(pan);
             }
+            gridMovieArea.MouseEnter -= new MouseEventHandler(Grid_MouseEnter);
+            gridMovieArea.MouseLeave -= new MouseEventHandler(Grid_MouseLeave);
+            gridMovieArea.MouseMove -= new MouseEventHandler(Grid_MouseMove);
             gridMovieArea.MouseEnter += new MouseEventHandler(Grid_MouseEnter);
             gridMovieArea.MouseLeave += new MouseEventHandler(Grid_MouseLeave);
             gridMovieArea.MouseMove += new MouseEventHandler(Grid_MouseMove);

@@ -70,7 +70,7 @@ namespace SimpleSmoothStreaming
                             if (progressElement != null)
                             {
                                 // Progress text that cannot be parsed is ignored and leaves 0.
-                                try { progress = double.Parse(progressElement.Value); }
+                                try { progress = double.Parse(progressElement.Value, System.Globalization.CultureInfo.InvariantCulture); }
                                 catch { }
                             }
                             System.Xml.Linq.XElement memoElement = statusInfo.Element("Memo");

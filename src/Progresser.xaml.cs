@@ -55,6 +55,9 @@ namespace SimpleSmoothStreaming
 
         void timer_Tick(object sender, EventArgs e)
         {
+            // The timer stays stopped while the request runs, so a slow answer is not asked for
+            // again on the busy client. statusProc starts it again for READY and RUNNING.
+            timer.Stop();
             wc.DownloadStringAsync(new Uri(url, UriKind.Absolute));
         }
 

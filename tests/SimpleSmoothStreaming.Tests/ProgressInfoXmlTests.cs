@@ -24,6 +24,21 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
+        public void ProgressWithAPointIsReadTheSameUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(42.5, Parse("<Status>RUNNING</Status><Progress>42.5</Progress>").Progress);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void MissingPartsKeepReadyZeroAndNoMemo()
         {
             ProgressInfo info = Parse("");

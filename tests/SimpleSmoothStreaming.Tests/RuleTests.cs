@@ -65,6 +65,25 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
+        public void AWatermarkOpacityWithAPointIsReadTheSameUnderACommaCulture()
+        {
+            string mark = "<WaterMarkConfig typevalue=\"Image\" text=\"\" bold=\"false\" itelic=\"false\" imagename=\"URL/wm.png\" halign=\"Left\" valign=\"Bottom\" opacity=\"0.3\"/>";
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (Site site = new Site(Site.Info(Site.Play + mark)).Write("wm.png", "png").Start())
+                {
+                    Assert.Equal(0.3, site.Get<Image>("imgWaterMark").Opacity);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ProgressErrorShowsTheMemoAndStopsPolling()
         {
             using (Site site = new Site(Site.Info(Progress, "RUNNING")))
@@ -87,6 +106,26 @@ namespace SimpleSmoothStreaming.Tests
                 Assert.Contains("404", site.Text("InfoText"));
                 site.Do("wait 5.5");
                 Assert.Equal(1, site.Requests("/progress.xml"));
+            }
+        }
+
+        [Fact]
+        public void ASlowProgressAnswerIsNotAskedForAgainUntilItComes()
+        {
+            int polls = 0;
+            using (Site site = new Site(Site.Info(Progress, "RUNNING")).Write("progress.xml", Site.Info("", "RUNNING")))
+            {
+                site.Start("InfoXmlPath=info.xml", q =>
+                {
+                    if (q == "/progress.xml" && ++polls == 2)
+                    {
+                        System.Threading.Thread.Sleep(6000);
+                    }
+                    return null;
+                });
+                site.Do("wait 13");
+                Assert.Equal(2, site.Requests("/progress.xml"));
+                Assert.Empty(Plugin.Errors);
             }
         }
 
@@ -143,6 +182,24 @@ namespace SimpleSmoothStreaming.Tests
                 site.Do("click bigPlayButton");
                 Assert.Equal(Playing, site.Media.CurrentState);
                 Assert.False(site.Visible("AdSmoothPlayer"));
+            }
+        }
+
+        [Fact]
+        public void ChangeSourceDuringAMovieAdStopsTheAd()
+        {
+            string ads = "<Ad position=\"Begin\" typevalue=\"Movie\" timevalue=\"0\"><Path>URL/ad.ism/Manifest</Path></Ad>";
+            using (Site site = new Site(Site.Info(Site.Play + ads)).Manifest("ad.ism/Manifest", 2).Start())
+            {
+                SmoothStreamingMediaElement ad = site.Get<SmoothStreamingMediaElement>("AdSmoothPlayer");
+                site.Do("click bigPlayButton");
+                Assert.True(site.Until(() => ad.CurrentState == Playing));
+                site.Write("info.xml", Site.Info(Site.Play));
+                site.Js("ChangeSource", "b", "true");
+                Assert.Equal(SmoothStreamingMediaElementState.Closed, ad.CurrentState);
+
+                site.Do("click playPauseButton", "wait 2.5");
+                Assert.Equal(SmoothStreamingMediaElementState.Paused, site.Media.CurrentState);
             }
         }
 
