@@ -105,7 +105,7 @@ namespace SimpleSmoothStreaming
             AdImage.Visibility = Visibility.Collapsed;
             AdSmoothPlayer.Visibility = Visibility.Collapsed;
 
-            bool bIs = false;
+            bool bAdFound = false;
             if (_adList != null)
             {
                 foreach (AdList ad in _adList)
@@ -135,14 +135,14 @@ namespace SimpleSmoothStreaming
                         // Removing inside the foreach is allowed only because the break right
                         // after it leaves the loop before the enumerator moves on.
                         _adList.Remove(ad);
-                        bIs = true;
+                        bAdFound = true;
                         break;
                     }
                 }
             }
 
             // 재생할 광고가 없으면.
-            if (!bIs)
+            if (!bAdFound)
             {
                 _bAdPlaying = false;
                 switch (_currentPositionType)
@@ -537,14 +537,14 @@ namespace SimpleSmoothStreaming
         private void LeftTrack_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             e.Handled = true;
-            FrameworkElement TemplatedParent = (sender as FrameworkElement).FindName("LeftTrack") as FrameworkElement;
-            FrameworkElement ThumbElement = (sender as FrameworkElement).FindName("RightTrack") as FrameworkElement;
-            double xClickPosition = e.GetPosition(TemplatedParent).X;
-            double dblThumbActualPosition = ThumbElement.TransformToVisual(TemplatedParent).Transform(
-            new Point(ThumbElement.ActualWidth, ThumbElement.ActualHeight)).X;
+            FrameworkElement leftTrack = (sender as FrameworkElement).FindName("LeftTrack") as FrameworkElement;
+            FrameworkElement rightTrack = (sender as FrameworkElement).FindName("RightTrack") as FrameworkElement;
+            double xClickPosition = e.GetPosition(leftTrack).X;
+            double dblTrackRightEdge = rightTrack.TransformToVisual(leftTrack).Transform(
+            new Point(rightTrack.ActualWidth, rightTrack.ActualHeight)).X;
             // This gives the click position as a fraction of the track's right edge. For example,
             // a click at 150 on a 300-wide track sets 0.5, which matches the slider's 0..1 range.
-            double xPercentage = xClickPosition / dblThumbActualPosition;
+            double xPercentage = xClickPosition / dblTrackRightEdge;
             Slider slider = GetSliderParent(sender);
             slider.Value = xPercentage;
         }
