@@ -8,13 +8,13 @@ using Xunit;
 
 namespace SimpleSmoothStreaming.Tests
 {
-    /// <summary>One test a job of shared/jobs.md, through App on the stand-in, as a user or the page would.</summary>
+    /// <summary>One test for each thing the control does, through App on the stand-in, as a user or the page would.</summary>
     public class JobTests
     {
         const SmoothStreamingMediaElementState Playing = SmoothStreamingMediaElementState.Playing;
 
         [Fact]
-        public void Job01_LoadBindsPosterManifestAndBigPlayButton()
+        public void LoadBindsPosterManifestAndBigPlayButton()
         {
             using (Site site = new Site(Site.Info(Site.Play), 75).Start())
             {
@@ -29,7 +29,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job02_ProgressWindowPollsUntilCompleteThenReloads()
+        public void ProgressWindowPollsUntilCompleteThenReloads()
         {
             string info = "<ContentUrlInfo><ProgressUrl>URL/progress.xml</ProgressUrl></ContentUrlInfo>" + Site.Play;
             using (Site site = new Site(Site.Info(info, "RUNNING", "30")))
@@ -51,7 +51,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job03_CookieGateAppendsTheCookieAndAsksAgain()
+        public void CookieGateAppendsTheCookieAndAsksAgain()
         {
             using (Site site = new Site(Site.Info(Site.Play)))
             {
@@ -63,7 +63,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job04_PreRollAdsPlayInOrderThenTheMainVideoAndTheTogglePauses()
+        public void PreRollAdsPlayInOrderThenTheMainVideoAndTheTogglePauses()
         {
             string ads = "<Ad position=\"Begin\" typevalue=\"Image\" timevalue=\"1\"><Path>ad.png</Path></Ad>"
                 + "<Ad position=\"End\" typevalue=\"Image\" timevalue=\"1\"><Path>end.png</Path></Ad>"
@@ -92,7 +92,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job05_EndPlaysPostRollThenRelatedVideosAndAClickLoadsOne()
+        public void EndPlaysPostRollThenRelatedVideosAndAClickLoadsOne()
         {
             string parts = Site.Play + "<Ad position=\"End\" typevalue=\"Image\" timevalue=\"1\"><Path>end.png</Path></Ad>"
                 + "<GroupMovie><ThumNailSource>a.png</ThumNailSource><InfoXmlPath>a.xml</InfoXmlPath><Title>A</Title></GroupMovie>"
@@ -116,7 +116,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job06_TimelineShowsTimeAndSeeksByClickAndDrag()
+        public void TimelineShowsTimeAndSeeksByClickAndDrag()
         {
             using (Site site = new Site(Site.Info(Site.Play), 3700).Start())
             {
@@ -133,7 +133,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job07_VolumeMuteAndFourTimes()
+        public void VolumeMuteAndFourTimes()
         {
             using (Site site = new Site(Site.Info(Site.Play)).Start())
             {
@@ -153,7 +153,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job08_FullScreenHidesTheIdleBarAndInputBringsItBack()
+        public void FullScreenHidesTheIdleBarAndInputBringsItBack()
         {
             using (Site site = new Site(Site.Info(Site.Play)).Start())
             {
@@ -172,7 +172,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job09_ThumbnailsShowOnMoveSeekOnClickAndHideWhenIdle()
+        public void ThumbnailsShowOnMoveSeekOnClickAndHideWhenIdle()
         {
             string thumbs = "<Thumnail><Path>t1.png</Path><Time>3</Time></Thumnail><Thumnail><Path>missing.png</Path><Time>7</Time></Thumnail>";
             using (Site site = new Site(Site.Info(Site.Play + thumbs)).Write("t1.png", "png").Start())
@@ -197,7 +197,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job10_WatermarkShowsWithItsPlaceAndOpacity()
+        public void WatermarkShowsWithItsPlaceAndOpacity()
         {
             string mark = "<WaterMarkConfig typevalue=\"Image\" text=\"\" bold=\"false\" itelic=\"false\" imagename=\"URL/wm.png\" halign=\"Left\" valign=\"Bottom\" opacity=\"0.3\"/>";
             using (Site site = new Site(Site.Info(Site.Play + mark)).Write("wm.png", "png").Start())
@@ -212,7 +212,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job11_SharePanelsCopyOpenAndShowTheQrCode()
+        public void SharePanelsCopyOpenAndShowTheQrCode()
         {
             string article = "<ArticleUrlInfo><Html>&lt;embed/&gt;</Html><LinkUrl>/watch?id=1</LinkUrl><TwiterUrl>URL/tw</TwiterUrl>"
                 + "<FaceBookUrl>URL/fb</FaceBookUrl><QrCodeImageUrl>qr.png</QrCodeImageUrl></ArticleUrlInfo>";
@@ -244,7 +244,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job12_ResumeStoresThePositionAndTheNextLoadPlaysFromIt()
+        public void ResumeStoresThePositionAndTheNextLoadPlaysFromIt()
         {
             using (Site site = new Site(Site.Info(Site.Play)).Start("InfoXmlPath=info.xml,mvpKey=m1"))
             {
@@ -258,7 +258,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job13_PageScriptApi()
+        public void PageScriptApi()
         {
             using (Site site = new Site(Site.Info(Site.Play.Replace("main.ism", "none.ism"))).Start())
             {
@@ -280,7 +280,7 @@ namespace SimpleSmoothStreaming.Tests
         }
 
         [Fact]
-        public void Job14_ViewLogIsAskedOncePerLoad()
+        public void ViewLogIsAskedOncePerLoad()
         {
             string info = "<ContentUrlInfo><ViewLogUrl>log.txt</ViewLogUrl></ContentUrlInfo>" + Site.Play;
             using (Site site = new Site(Site.Info(info)).Write("log.txt", "").Start())

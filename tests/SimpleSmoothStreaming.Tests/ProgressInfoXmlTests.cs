@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SimpleSmoothStreaming.Tests
 {
-    /// <summary>Job 15: the progress XML parse.</summary>
+    /// <summary>The progress XML parse.</summary>
     public class ProgressInfoXmlTests
     {
         static ProgressInfo Parse(string statusInfo)
